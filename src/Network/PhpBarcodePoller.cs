@@ -37,7 +37,7 @@ namespace ShopManager.Network
                     return;
 
                 var url =
-                    $"https://pos-cloud.example/app/barcode.php?key=YOUR_API_KEY&shop_uid={shopUid}";
+                    $"{LicenseApi.Server}/app/barcode.php?key=YOUR_API_KEY&shop_uid={shopUid}";
 
                 var response = await _http.GetStringAsync(url);
 

@@ -8,7 +8,7 @@ namespace ShopManager.Network
 {
     public sealed class RemoteQueryService
     {
-        private const string SalesSummaryUrl = "https://pos-cloud.example/api/get_sales_summary.php";
+        private static string SalesSummaryUrl => LicenseApi.Server + "/api/get_sales_summary.php";
 
         private readonly HttpClient _http;
 

@@ -22,8 +22,8 @@ namespace ShopManager.Network
         private static readonly HttpClient _http = new();
         private System.Threading.Timer? _timer;
 
-        private const string API_URL =
-            "https://pos-cloud.example/api/sync_sales.php";
+        private static string API_URL =>
+            LicenseApi.Server + "/api/sync_sales.php";
 
         private static string SHOP_UID =>
             ShopManager.Data.Database.GetSetting("shop_uid") ?? "";

@@ -7,10 +7,12 @@ namespace ShopManager.Reports;
 public class SalesReportPdf : IDocument
 {
     private readonly List<SaleRecord> _sales;
+    private readonly string _period;
 
-    public SalesReportPdf(List<SaleRecord> sales)
+    public SalesReportPdf(List<SaleRecord> sales, string period)
     {
         _sales = sales;
+        _period = period;
     }
 
     public void Compose(IDocumentContainer container)
@@ -28,7 +30,7 @@ public class SalesReportPdf : IDocument
             // Content
             page.Content().PaddingVertical(15).Column(col =>
             {
-                col.Item().Text("Period: Last 7 Days");
+                col.Item().Text($"Period: {_period}");
                 col.Item().Text($"Generated: {DateTime.Now:yyyy-MM-dd HH:mm}");
 
                 col.Item().PaddingVertical(10);

@@ -75,8 +75,13 @@ public partial class ImportProductsWindow : Window
         var headers = lines[0].Split(',');
 
         var table = new DataTable();
+        PreviewGrid.Columns.Clear();
         foreach (var header in headers)
+        {
+            // Each grid column shows its cell of the row, under the CSV header's name.
+            PreviewGrid.Columns.Add(new DataGridTextColumn { Header = header.Trim(), Binding = new Avalonia.Data.Binding($"Row.ItemArray[{table.Columns.Count}]") });
             table.Columns.Add(header.Trim());
+        }
 
         // The preview shows at most 100 data rows, but the import reads every row.
         var previewLines = lines.Skip(1).Take(100);

@@ -13,6 +13,8 @@ namespace ShopManager.Views;
 
 public partial class SalesHistoryWindow : Window
 {
+    private string _periodLabel = "";
+
     public SalesHistoryWindow()
     {
         InitializeComponent();
@@ -69,6 +71,7 @@ public partial class SalesHistoryWindow : Window
     private void UpdateGrid(List<SaleRecord> sales, string label)
     {
         // Reset
+        _periodLabel = label;
         SalesGrid.ItemsSource = null;
         SalesGrid.ItemsSource = sales;
 
@@ -105,7 +108,7 @@ public partial class SalesHistoryWindow : Window
             Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
             $"SalesReport_{DateTime.Now:yyyyMMdd_HHmmss}.pdf");
 
-        var document = new SalesReportPdf(list);
+        var document = new SalesReportPdf(list, _periodLabel);
         document.GeneratePdf(path);
 
         await ShowInfo($"PDF report saved to:\n{path}");

@@ -26,6 +26,8 @@ namespace ShopManager.Views
             // rebinding.
             BasketList.ItemsSource = _basket;
             PhpBarcodePoller.BarcodeReceived += OnBarcodeReceived;
+            if (Program.BarcodeServer != null)
+                Program.BarcodeServer.BarcodeReceived += OnBarcodeReceived;
         }
 
         private void LoadProducts()
@@ -228,13 +230,14 @@ namespace ShopManager.Views
             }
         }
 
-        private void Product_DoubleClick(object sender, TappedEventArgs e)
+        private async void Product_DoubleClick(object sender, TappedEventArgs e)
         {
 
             if (ProductsList.SelectedItem is Product p)
             {
                 var win = new EditProductWindow(p);
-                win.ShowDialog(this);
+                if (await win.ShowDialog<bool>(this))
+                    Database.UpdateProduct(win.EditedProduct);
                 LoadProducts();
             }
         }

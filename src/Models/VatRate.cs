@@ -1,0 +1,7 @@
+namespace ShopManager.Models;
+
+public sealed class VatRate
+{
+    public string Name { get; init; } = string.Empty;
+    public decimal Rate { get; init; }
+}
