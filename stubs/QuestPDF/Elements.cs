@@ -17,10 +17,11 @@ public static class ContainerExtensions
     }
 
     public static IContainer PaddingVertical(this IContainer container, float value) =>
-        Wrap(container, (child, width) => [Block.Space(value), .. child.Blocks(width), Block.Space(value)]);
+        Wrap(container, (child, width) =>
+            [Block.Space(value), .. child.Blocks(width).Select(b => b.Below(value)), Block.Space(value)]);
 
     public static IContainer PaddingTop(this IContainer container, float value) =>
-        Wrap(container, (child, width) => [Block.Space(value), .. child.Blocks(width)]);
+        Wrap(container, (child, width) => [Block.Space(value), .. child.Blocks(width).Select(b => b.Below(value))]);
 
     public static IContainer AlignCenter(this IContainer container) => Align(container, 0.5f);
 

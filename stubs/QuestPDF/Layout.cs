@@ -18,6 +18,10 @@ internal sealed record Block(float Width, float Height, Action<SKCanvas, float, 
     public Block Shift(float dx, float width) =>
         this with { Width = width, Draw = Draw == null ? null : (c, x, y) => Draw(c, x + dx, y) };
 
+    /// <summary>Puts space above what is drawn first on a new page, so padding comes back there too.</summary>
+    public Block Below(float space) =>
+        this with { Repeat = Repeat == null ? Space(space) : Stack([Space(space), Repeat]) };
+
     /// <summary>One block made of several drawn top to bottom.</summary>
     public static Block Stack(List<Block> blocks) =>
         new(blocks.Aggregate(0f, (m, b) => Math.Max(m, b.Width)), blocks.Sum(b => b.Height), (c, x, y) =>

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
@@ -7,6 +8,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.Data.Sqlite;
+using Xunit;
 using PosCloud;
 using ShopManager;
 using ShopManager.Data;
@@ -25,27 +27,36 @@ public static class TestSetup
 {
     public const string CloudUrl = "http://127.0.0.1:5099";
     public static readonly string Home = Path.Combine(Path.GetTempPath(), "shopmanager-tests-" + Environment.ProcessId);
-    public static readonly ClassicDesktopStyleApplicationLifetime Desktop = new();
+    public static readonly ClassicDesktopStyleApplicationLifetime Desktop = new() { ShutdownMode = ShutdownMode.OnExplicitShutdown };
 
     [ModuleInitializer]
     internal static void Init()
     {
         // The data folder and the cloud address are read from the environment, as on a shop's PC.
+        Directory.CreateDirectory(Home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
         Environment.SetEnvironmentVariable("HOME", Home);
         Environment.SetEnvironmentVariable("SHOPMANAGER_SERVER", CloudUrl);
         PosCloudServer.Build(new[] { "--urls", CloudUrl }).StartAsync().GetAwaiter().GetResult();
+        Database.Initialize();
     }
 
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    /// <summary>
+    /// The desktop lifetime is handed in as the program's start does, so windows that look for it
+    /// find it.
+    /// </summary>
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        var builder = AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(builder, Desktop);
+        return builder;
+    }
 
     /// <summary>
     /// A new empty database (as on first run), no one signed in, and no window open.
     /// </summary>
     public static void Reset()
     {
-        Application.Current!.ApplicationLifetime ??= Desktop;
         foreach (var w in Desktop.Windows.ToList())
             w.Close();
         SqliteConnection.ClearAllPools();
