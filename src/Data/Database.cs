@@ -166,9 +166,9 @@ public static class Database
         if (Count("SELECT COUNT(*) FROM categories WHERE name = $name", ("$name", name)) > 0)
             throw new InvalidOperationException($"The category \"{name}\" already exists.");
 
-        return (int)(long)Scalar(@"INSERT INTO categories (code, name, created_at, updated_at)
-                                   VALUES ($code, $name, $now, $now) RETURNING id",
-            ("$code", name.ToUpperInvariant()), ("$name", name), ("$now", Now))!;
+        return (int)Execute(@"INSERT INTO categories (code, name, created_at, updated_at)
+                               VALUES ($code, $name, $now, $now)",
+            ("$code", name.ToUpperInvariant()), ("$name", name), ("$now", Now));
     }
 
     public static void DeleteCategory(int id) =>
@@ -203,9 +203,9 @@ public static class Database
         });
 
     public static int AddSupplier(string name, string contactName, string phone, string email, string address) =>
-        (int)(long)Scalar(@"INSERT INTO suppliers (name, contact_name, phone, email, address)
-                           VALUES ($name, $contact, $phone, $email, $address) RETURNING id",
-            ("$name", name), ("$contact", contactName), ("$phone", phone), ("$email", email), ("$address", address))!;
+        (int)Execute(@"INSERT INTO suppliers (name, contact_name, phone, email, address)
+                      VALUES ($name, $contact, $phone, $email, $address)",
+            ("$name", name), ("$contact", contactName), ("$phone", phone), ("$email", email), ("$address", address));
 
     public static string GetSupplierName(int id) =>
         Scalar("SELECT name FROM suppliers WHERE id = $id", ("$id", id)) as string ?? "-";
@@ -367,13 +367,19 @@ public static class Database
         return cmd;
     }
 
-    private static void Execute(string sql, params (string, object?)[] parameters)
+    /// <summary>
+    /// Runs the statements in one transaction and returns the id of the last row inserted.
+    /// </summary>
+    private static long Execute(string sql, params (string, object?)[] parameters)
     {
         using var conn = Open();
         using var tx = conn.BeginTransaction();
         using var cmd = Command(conn, sql, parameters);
         cmd.ExecuteNonQuery();
+        cmd.CommandText = "SELECT last_insert_rowid()";
+        long id = (long)cmd.ExecuteScalar()!;
         tx.Commit();
+        return id;
     }
 
     private static object? Scalar(string sql, params (string, object?)[] parameters)

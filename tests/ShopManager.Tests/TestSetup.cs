@@ -25,7 +25,6 @@ namespace ShopManager.Tests;
 /// </summary>
 public static class TestSetup
 {
-    public const string CloudUrl = "http://127.0.0.1:5099";
     public static readonly string Home = Path.Combine(Path.GetTempPath(), "shopmanager-tests-" + Environment.ProcessId);
     public static readonly ClassicDesktopStyleApplicationLifetime Desktop = new() { ShutdownMode = ShutdownMode.OnExplicitShutdown };
 
@@ -36,8 +35,9 @@ public static class TestSetup
         Directory.CreateDirectory(Home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
         Environment.SetEnvironmentVariable("HOME", Home);
-        Environment.SetEnvironmentVariable("SHOPMANAGER_SERVER", CloudUrl);
-        PosCloudServer.Build(new[] { "--urls", CloudUrl }).StartAsync().GetAwaiter().GetResult();
+        var cloud = PosCloudServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        cloud.StartAsync().GetAwaiter().GetResult();
+        Environment.SetEnvironmentVariable("SHOPMANAGER_SERVER", cloud.Urls.First());
         Database.Initialize();
     }
 
