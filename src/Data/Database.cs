@@ -17,6 +17,7 @@ public static class Database
             "shop.db"
         );
 
+    // Money is kept as TEXT, which holds a decimal exactly as it was given.
     private const string Schema = @"
         CREATE TABLE IF NOT EXISTS settings (key TEXT PRIMARY KEY, value TEXT);
         CREATE TABLE IF NOT EXISTS admin (
@@ -49,8 +50,8 @@ public static class Database
             name TEXT NOT NULL,
             barcode TEXT NOT NULL UNIQUE,
             stock_quantity INTEGER NOT NULL DEFAULT 0,
-            buy_price_ex_vat REAL NOT NULL,
-            sell_price_inc_vat REAL NOT NULL,
+            buy_price_ex_vat TEXT NOT NULL,
+            sell_price_inc_vat TEXT NOT NULL,
             category_id INTEGER NOT NULL,
             supplier_id INTEGER,
             expiry_date TEXT,
@@ -67,9 +68,9 @@ public static class Database
             product_id INTEGER NOT NULL,
             product_name TEXT NOT NULL,
             quantity INTEGER NOT NULL,
-            unit_price REAL NOT NULL,
-            vat_amount REAL NOT NULL,
-            total_price REAL NOT NULL,
+            unit_price TEXT NOT NULL,
+            vat_amount TEXT NOT NULL,
+            total_price TEXT NOT NULL,
             sold_at TEXT NOT NULL,
             local_sale_uid TEXT,
             synced INTEGER NOT NULL DEFAULT 0);";
