@@ -1,5 +1,4 @@
 using Avalonia.Headless.XUnit;
-using Microsoft.Data.Sqlite;
 using ShopManager.Data;
 using Xunit;
 using static ShopManager.Tests.ProductTests;
@@ -13,17 +12,6 @@ namespace ShopManager.Tests;
 public class DataRulesTests
 {
     public DataRulesTests() => Reset();
-
-    private static void SoldAt(string productName, DateTime when)
-    {
-        using var conn = new SqliteConnection($"Data Source={Path.Combine(Home, "ShopManager", "shop.db")}");
-        conn.Open();
-        using var cmd = conn.CreateCommand();
-        cmd.CommandText = "UPDATE sales SET sold_at = $at WHERE product_name = $name";
-        cmd.Parameters.AddWithValue("$at", when.ToString("yyyy-MM-dd HH:mm:ss"));
-        cmd.Parameters.AddWithValue("$name", productName);
-        cmd.ExecuteNonQuery();
-    }
 
     [AvaloniaFact]
     public void SaleVat_IsInsideTheTotal_AndZeroWhenExempt()
@@ -56,7 +44,7 @@ public class DataRulesTests
         foreach (var (name, when) in times)
         {
             Database.AddSale(product.Id, name, 1, 1m, 0m);
-            SoldAt(name, when);
+            Sql("UPDATE sales SET sold_at = $at WHERE product_name = $name", ("$at", when.ToString("yyyy-MM-dd HH:mm:ss")), ("$name", name));
         }
 
         Assert.Equal(new[] { "today-start" }, Database.GetSalesToday().Select(s => s.ProductName));

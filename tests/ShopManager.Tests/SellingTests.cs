@@ -7,7 +7,6 @@ using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using Microsoft.Data.Sqlite;
 using PosCloud;
 using ShopManager.Data;
 using ShopManager.Models;
@@ -52,24 +51,7 @@ public class SellingTests
     private static Task<RemoteSalesSummary> CloudSummary(string shop) =>
         new RemoteQueryService().GetSalesSummaryAsync(shop, "device-1", "token-1");
 
-    private static long Unsynced()
-    {
-        using var conn = new SqliteConnection($"Data Source={Path.Combine(Home, "ShopManager", "shop.db")}");
-        conn.Open();
-        using var cmd = conn.CreateCommand();
-        cmd.CommandText = "SELECT COUNT(*) FROM sales WHERE synced = 0";
-        return (long)cmd.ExecuteScalar()!;
-    }
-
-    private static void Backdate(int days)
-    {
-        using var conn = new SqliteConnection($"Data Source={Path.Combine(Home, "ShopManager", "shop.db")}");
-        conn.Open();
-        using var cmd = conn.CreateCommand();
-        cmd.CommandText = "UPDATE sales SET sold_at = datetime(sold_at, $shift)";
-        cmd.Parameters.AddWithValue("$shift", $"-{days} days");
-        cmd.ExecuteNonQuery();
-    }
+    private static long Unsynced() => (long)Sql("SELECT COUNT(*) FROM sales WHERE synced = 0")!;
 
     /// <summary>
     /// Exports the shown sales to the desktop and reads the PDF's text back.
@@ -247,7 +229,7 @@ public class SellingTests
     {
         var product = Seed("Soup", "51");
         Database.AddSale(product.Id, product.Name, 1, 7m, 0m);
-        Backdate(1);
+        Sql("UPDATE sales SET sold_at = datetime(sold_at, '-1 days')");
         var history = Show(new SalesHistoryWindow());
         Assert.Equal("Last 7 Days Total: 7.00", history.TotalSalesText.Text);
 

@@ -97,6 +97,20 @@ public static class TestSetup
         Assert.True(condition());
     }
 
+    /// <summary>
+    /// Runs SQL on the program's database file, for what no window shows or sets.
+    /// </summary>
+    public static object? Sql(string sql, params (string Name, object Value)[] parameters)
+    {
+        using var conn = new SqliteConnection($"Data Source={Path.Combine(Home, "ShopManager", "shop.db")}");
+        conn.Open();
+        using var cmd = conn.CreateCommand();
+        cmd.CommandText = sql;
+        foreach (var (name, value) in parameters)
+            cmd.Parameters.AddWithValue(name, value);
+        return cmd.ExecuteScalar();
+    }
+
     public static T Show<T>(T window) where T : Window
     {
         window.Show();
