@@ -119,6 +119,21 @@ public class SellingTests
     }
 
     [AvaloniaFact]
+    public void DoubleClick_EditsProductAndKeepsTheEdit()
+    {
+        Seed("Honey", "71", sell: 9m);
+        var window = Show(new SellingWindow());
+        window.ProductsList.SelectedIndex = 0;
+        DoubleTap(window.ProductsList);
+
+        var editor = Window<EditProductWindow>();
+        editor.SellPriceBox.Text = "9.50";
+        Click(editor, "Save");
+        Assert.Equal(9.5m, Database.GetProductByBarcode("71")!.SellPriceIncVat);
+        Assert.Equal(9.5m, window.ProductsList.Items.Cast<Product>().Single().SellPriceIncVat);
+    }
+
+    [AvaloniaFact]
     public async Task Barcodes_FromScanServerAndCloudQueue_FillBasket()
     {
         Seed("Milk", "5001");
