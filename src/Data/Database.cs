@@ -111,7 +111,7 @@ public static class Database
 
     // ---------- administrator and users ----------
 
-    public static bool AdminExists() => Count("SELECT COUNT(*) FROM admin") > 0;
+    public static bool AdminExists() => Number("SELECT COUNT(*) FROM admin") > 0;
 
     public static void CreateAdmin(string email, string hash) =>
         Execute("INSERT INTO admin (email, password_hash) VALUES ($email, $hash)", ("$email", email), ("$hash", hash));
@@ -164,7 +164,7 @@ public static class Database
     /// </summary>
     public static int AddCategory(string name)
     {
-        if (Count("SELECT COUNT(*) FROM categories WHERE name = $name", ("$name", name)) > 0)
+        if (Number("SELECT COUNT(*) FROM categories WHERE name = $name", ("$name", name)) > 0)
             throw new InvalidOperationException($"The category \"{name}\" already exists.");
 
         return (int)Execute(@"INSERT INTO categories (code, name, created_at, updated_at)
@@ -179,7 +179,7 @@ public static class Database
     /// Counts deactivated products too, since their history still names the category.
     /// </summary>
     public static bool CategoryHasProducts(int id) =>
-        Count("SELECT COUNT(*) FROM products WHERE category_id = $id", ("$id", id)) > 0;
+        Number("SELECT COUNT(*) FROM products WHERE category_id = $id", ("$id", id)) > 0;
 
     public static string GetCategoryName(int id) =>
         Scalar("SELECT name FROM categories WHERE id = $id", ("$id", id)) as string ?? "-";
@@ -256,8 +256,9 @@ public static class Database
         ("$active", p.IsActive), ("$created", p.CreatedAt)
     };
 
+    // Every column but the leading id.
     public static void AddProduct(Product product) =>
-        Execute($@"INSERT INTO products ({ProductColumns.Substring(4)})
+        Execute($@"INSERT INTO products ({ProductColumns.Substring("id, ".Length)})
                    VALUES ($name, $barcode, $stock, $buy, $sell, $category, $supplier, $expiry, $exempt, $active, $created)",
             ProductParameters(product));
 
@@ -276,8 +277,8 @@ public static class Database
     /// </summary>
     public static string GenerateNextBarcode()
     {
-        long next = Count("SELECT COALESCE(MAX(id), 0) + 1 FROM products");
-        while (Count("SELECT COUNT(*) FROM products WHERE barcode = $barcode", ("$barcode", $"SM{next:D8}")) > 0)
+        long next = Number("SELECT COALESCE(MAX(id), 0) + 1 FROM products");
+        while (Number("SELECT COUNT(*) FROM products WHERE barcode = $barcode", ("$barcode", $"SM{next:D8}")) > 0)
             next++;
         return $"SM{next:D8}";
     }
@@ -288,7 +289,7 @@ public static class Database
     /// </summary>
     public static void UpdateStock(int productId, int newTotal)
     {
-        long current = Count("SELECT stock_quantity FROM products WHERE id = $id", ("$id", productId));
+        long current = Number("SELECT stock_quantity FROM products WHERE id = $id", ("$id", productId));
         Execute("UPDATE products SET stock_quantity = $total WHERE id = $id", ("$total", newTotal), ("$id", productId));
         if (newTotal > current)
             Execute("INSERT INTO stock_ins (product_id, quantity, stock_in_date) VALUES ($id, $quantity, $date)",
@@ -391,7 +392,7 @@ public static class Database
         return value is DBNull ? null : value;
     }
 
-    private static long Count(string sql, params (string, object?)[] parameters) =>
+    private static long Number(string sql, params (string, object?)[] parameters) =>
         Convert.ToInt64(Scalar(sql, parameters) ?? 0L);
 
     private static List<T> Query<T>(string sql, Func<SqliteDataReader, T> read, params (string, object?)[] parameters)
