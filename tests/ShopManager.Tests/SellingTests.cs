@@ -146,7 +146,19 @@ public class SellingTests
         typeof(Program).GetProperty(nameof(Program.BarcodeServer))!.SetValue(null, server);
         var window = Show(new SellingWindow());
 
-        await Until(() => Http.PostAsync($"http://127.0.0.1:{port}/scan", new FormUrlEncodedContent(new Dictionary<string, string> { ["barcode"] = "5001\r\n" })).Result.IsSuccessStatusCode);
+        // The scan server starts listening in the background, so the first post may come too early.
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                await Http.PostAsync($"http://127.0.0.1:{port}/scan", new FormUrlEncodedContent(new Dictionary<string, string> { ["barcode"] = "5001\r\n" }));
+                break;
+            }
+            catch (HttpRequestException) when (i < 100)
+            {
+                await Task.Delay(50);
+            }
+        }
         await Until(() => Basket(window).Count == 1);
         Assert.Equal("5001", window.BarcodeBox.Text);
 

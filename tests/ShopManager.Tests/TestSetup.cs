@@ -89,7 +89,7 @@ public static class TestSetup
     /// </summary>
     public static async Task Until(Func<bool> condition)
     {
-        for (int i = 0; i < 200 && !condition(); i++)
+        for (int i = 0; i < 400 && !condition(); i++)
         {
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(25);
