@@ -276,37 +276,8 @@ public partial class ProductDetailsWindow : Window
                 string barcodeValue =
                 _product.Barcode;
 
-            var barcodeWriter =
-                new BarcodeWriterPixelData
-                {
-                Format =
-                    BarcodeFormat.CODE_128,
-
-                Options = new EncodingOptions
-                {
-                    Width = 350,
-                    Height = 100,
-                    Margin = 5
-                }
-            };
-            //write barcode
-            var pixelData =
-                barcodeWriter.Write(barcodeValue);
-
-            // ZXing returns raw RGBA bytes, which are wrapped as Rgba32 and re-encoded as PNG
-            // bytes for the PDF image.
-            using var image =
-                SixLabors.ImageSharp.Image.LoadPixelData<Rgba32>(
-                    pixelData.Pixels,
-                    pixelData.Width,
-                    pixelData.Height);
-
-            using var ms = new MemoryStream();
-
-            image.Save(ms, new PngEncoder());
-
             var barcodeImage =
-                ms.ToArray();
+                ShopManager.Utils.BarcodeGenerator.GenerateCode128Png(barcodeValue);
         
             
         // Save PDF locally
