@@ -81,6 +81,8 @@ public static class Database
     private const string ProductColumns =
         "id, name, barcode, stock_quantity, buy_price_ex_vat, sell_price_inc_vat, category_id, supplier_id, expiry_date, is_vat_exempt, is_active, created_at";
 
+    private const string UserColumns = "id, name, email, password_hash, role, is_active, created_at";
+
     private const string SaleColumns = "product_name, quantity, unit_price, vat_amount, total_price, sold_at";
 
     private static string Now => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -126,14 +128,14 @@ public static class Database
             ("$role", user.Role), ("$active", user.IsActive), ("$created", user.CreatedAt));
 
     public static List<User> GetUsers() =>
-        Query("SELECT id, name, email, password_hash, role, is_active, created_at FROM users ORDER BY name", ReadUser);
+        Query($"SELECT {UserColumns} FROM users ORDER BY name", ReadUser);
 
     /// <summary>
     /// The active user with this email (case ignored), or null.
     /// </summary>
     public static User? GetActiveUserByEmail(string email) =>
-        Query(@"SELECT id, name, email, password_hash, role, is_active, created_at FROM users
-                WHERE email = $email COLLATE NOCASE AND is_active = 1 ORDER BY id LIMIT 1",
+        Query($@"SELECT {UserColumns} FROM users
+                 WHERE email = $email COLLATE NOCASE AND is_active = 1 ORDER BY id LIMIT 1",
             ReadUser, ("$email", email)).FirstOrDefault();
 
     private static User ReadUser(SqliteDataReader r) => new()
