@@ -19,7 +19,8 @@ public class Program
         BarcodeServer.Start(5055);
         string uid = MachineId.Get();
         Console.WriteLine($"{uid}");
-        var remoteSync = new RemoteSyncService();
+        // The shared instance keeps the auto-sync timer referenced for the program's whole run.
+        var remoteSync = RemoteSyncService.Instance;
         remoteSync.StartAutoSync(TimeSpan.FromMinutes(5));
         BuildAvaloniaApp()
             .StartWithClassicDesktopLifetime(args);

@@ -72,7 +72,7 @@ namespace ShopManager.Network
                 };
 
                 var json = JsonSerializer.Serialize(payload);
-                var response = await _http.PostAsync(
+                using var response = await _http.PostAsync(
                     API_URL,
                     new StringContent(json, Encoding.UTF8, "application/json")
                 );
@@ -80,9 +80,10 @@ namespace ShopManager.Network
                 if (!response.IsSuccessStatusCode)
                     return;
 
-                var result = JsonDocument.Parse(
+                using var document = JsonDocument.Parse(
                     await response.Content.ReadAsStringAsync()
-                ).RootElement;
+                );
+                var result = document.RootElement;
 
                 if (result.GetProperty("status").GetString() != "ok")
                     return;
@@ -104,6 +105,10 @@ namespace ShopManager.Network
             conn.Open();
 
             using var cmd = conn.CreateCommand();
+            // A sale without its own id gets one stored, so a re-sent sale keeps the same id and
+            // is marked synced by it.
+            cmd.CommandText = "UPDATE sales SET local_sale_uid = lower(hex(randomblob(16))) WHERE local_sale_uid IS NULL";
+            cmd.ExecuteNonQuery();
             cmd.CommandText =
             @"SELECT
                 id,

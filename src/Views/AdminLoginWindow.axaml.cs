@@ -22,7 +22,7 @@ public partial class AdminLoginWindow : Window
     {
         ErrorText.IsVisible = false;
 
-        var pass = PasswordBox.Text?.Trim() ?? "";
+        var pass = PasswordBox.Text ?? "";
         if (string.IsNullOrWhiteSpace(pass))
         {
             ErrorText.Text = "Please enter your password.";

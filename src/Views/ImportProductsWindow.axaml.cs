@@ -177,16 +177,6 @@ public partial class ImportProductsWindow : Window
                 // Only exactly "1" marks a row VAT exempt. Any other text means not exempt.
                 var isVatExempt = vatExemptText == "1";
 
-                // These lookups run before the expiry date is checked.
-                var categoryId = ShopManager.Data.Database.GetOrCreateCategory(categoryName);
-                int? supplierId = null;
-
-                if (!string.IsNullOrWhiteSpace(supplierCode))
-                {
-                    var suppId = ShopManager.Data.Database.GetOrCreateSupplier(supplierCode);
-                    supplierId = suppId;
-                }
-
                 // With no expiry the stored value is an empty string, not null.
                 string? expiryDate = "";
 
@@ -202,6 +192,16 @@ public partial class ImportProductsWindow : Window
                     }
 
                     expiryDate = parsedExpiry.ToString("yyyy-MM-dd");
+                }
+
+                // These lookups run after the expiry date is checked, so a skipped row creates no record.
+                var categoryId = ShopManager.Data.Database.GetOrCreateCategory(categoryName);
+                int? supplierId = null;
+
+                if (!string.IsNullOrWhiteSpace(supplierCode))
+                {
+                    var suppId = ShopManager.Data.Database.GetOrCreateSupplier(supplierCode);
+                    supplierId = suppId;
                 }
 
                 // A barcode is generated only when the cell is blank. Given barcodes are kept as

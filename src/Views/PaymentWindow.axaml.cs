@@ -30,6 +30,12 @@ public partial class PaymentWindow : Window
         }
 
         var change = cash - _total;
+        // Cash short of the total also keeps the window open.
+        if (change < 0)
+        {
+            ChangeText.Text = "Insufficient amount";
+            return;
+        }
         ChangeText.Text = $"Change: {change:0.00}";
 
         Confirmed = true;

@@ -148,6 +148,7 @@ private void ApplyRolePermissions()
     {
         var importWindow = new ImportProductsWindow();
         await importWindow.ShowDialog(this);
+        RefreshProducts();
     }
 
 }

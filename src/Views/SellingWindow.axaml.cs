@@ -146,6 +146,13 @@ namespace ShopManager.Views
                     );
                 }
 
+                // This is reached only if recording succeeded, so after an error the basket is
+                // kept as it was. The basket is emptied before the sync is awaited, so a second
+                // Pay or a scan meanwhile starts a new sale.
+                var soldItems = _basket.ToList();
+                _basket.Clear();
+                RefreshTotals();
+
                 // The sale is already stored locally, so a failed sync is swallowed and the sale
                 // still completes.
                 try
@@ -174,7 +181,7 @@ namespace ShopManager.Views
                         ShopManager.Services.ReceiptPrinter.PrintReceipt(
                             printerIp,
                             printerPort,
-                            _basket.ToList()
+                            soldItems
                         );
                     }
                 }
@@ -187,10 +194,6 @@ namespace ShopManager.Views
 
                 ShowMessage("Sale completed.");
 
-                // This is reached only if recording succeeded, so after an error the basket is
-                // kept as it was.
-                _basket.Clear();
-                RefreshTotals();
                 BarcodeBox.Text = "";
                 BarcodeBox.Focus();
             }
@@ -220,12 +223,12 @@ namespace ShopManager.Views
             }
         }
 
-        private void ViewProduct_Click(object sender, RoutedEventArgs e)
+        private async void ViewProduct_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button btn && btn.DataContext is Product product)
             {
                 var window = new ProductDetailsWindow(product);
-                window.ShowDialog(this);
+                await window.ShowDialog(this);
                 LoadProducts();
             }
         }

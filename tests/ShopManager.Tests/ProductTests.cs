@@ -172,7 +172,9 @@ public class ProductTests
         });
         PickedFile.Use(csv);
 
-        var import = Show(new ImportProductsWindow());
+        var products = Show(new ProductsWindow());
+        Click(products, "📥 Import CSV");
+        var import = Window<ImportProductsWindow>();
         Click(import, "📂 Choose CSV File");
         await Until(() => import.ImportButton.IsEnabled);
         Assert.Equal(new object[] { "Name", "Barcode", "Category", "Supplier", "Buy", "Sell", "Stock", "VatExempt", "Expiry" },
@@ -181,6 +183,9 @@ public class ProductTests
 
         Click(import, "Import");
         Assert.Contains("Import finished.\n\nImported: 2\nSkipped: 4", Messages());
+        Desktop.Windows.Last().Close();
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Assert.Equal(new[] { "Rice", "Water" }, products.ProductsList.Items.Cast<Product>().Select(p => p.Name));
         var rice = Database.GetProducts().Single(p => p.Name == "Rice");
         Assert.Equal(("Grocery", "ACME", "2027-05-01"), (Database.GetCategoryName(rice.CategoryId), Database.GetSupplierName(rice.SupplierId!.Value), rice.ExpiryDate));
         Assert.StartsWith("SM", rice.Barcode);

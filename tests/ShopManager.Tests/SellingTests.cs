@@ -119,8 +119,9 @@ public class SellingTests
     }
 
     [AvaloniaFact]
-    public void DoubleClick_EditsProductAndKeepsTheEdit()
+    public void DoubleClickAndDetails_EditProductAndKeepTheEdit()
     {
+        SignInTests.CreateAdmin();
         Seed("Honey", "71", sell: 9m);
         var window = Show(new SellingWindow());
         window.ProductsList.SelectedIndex = 0;
@@ -131,6 +132,16 @@ public class SellingTests
         Click(editor, "Save");
         Assert.Equal(9.5m, Database.GetProductByBarcode("71")!.SellPriceIncVat);
         Assert.Equal(9.5m, window.ProductsList.Items.Cast<Product>().Single().SellPriceIncVat);
+
+        Click(window.ProductsList, "Details");
+        var details = Window<ProductDetailsWindow>();
+        Click(details, "✏️ Edit Product");
+        Approve();
+        editor = Window<EditProductWindow>();
+        editor.SellPriceBox.Text = "10";
+        Click(editor, "Save");
+        Click(details, "Close");
+        Assert.Equal(10m, window.ProductsList.Items.Cast<Product>().Single().SellPriceIncVat);
     }
 
     [AvaloniaFact]
@@ -198,6 +209,10 @@ public class SellingTests
         payment.CashBox.Text = "lots";
         Click(payment, "Cash");
         Assert.Equal("Invalid amount", payment.ChangeText.Text);
+        payment.CashBox.Text = "40";
+        Click(payment, "Cash");
+        Assert.Equal("Insufficient amount", payment.ChangeText.Text);
+        Assert.True(payment.IsVisible);
         payment.CashBox.Text = "50";
         Click(payment, "Cash");
         Assert.Equal("Change: 4.00", payment.ChangeText.Text);
@@ -220,6 +235,7 @@ public class SellingTests
         var product = Seed("Cake", "31");
         Database.AddSale(product.Id, product.Name, 1, 10m, 0m);
         Database.AddSale(product.Id, product.Name, 2, 10m, 0m);
+        Sql("UPDATE sales SET local_sale_uid = NULL WHERE quantity = 2");
 
         new RemoteSyncService().StartAutoSync(TimeSpan.FromMinutes(5));
         await Until(() => Unsynced() == 0);

@@ -164,7 +164,7 @@ public class SignInTests
     [AvaloniaFact]
     public void Settings_ShowsShop_SavesPrinter_EditsBehindAdminPassword()
     {
-        CreateAdmin();
+        CreateAdmin(password: " secret1 ");
         Database.SetSetting("ShopName", "Corner Shop");
         Database.SetSetting("Country", "MU");
         Database.SetSetting("VAT_RATE", "15");
@@ -189,7 +189,7 @@ public class SignInTests
         admin.PasswordBox.Text = "nope";
         Click(admin, "OK");
         Assert.Equal("Incorrect password.", admin.ErrorText.Text);
-        admin.PasswordBox.Text = "secret1";
+        admin.PasswordBox.Text = " secret1 ";
         Click(admin, "OK");
 
         var edit = Window<EditBusinessInfoWindow>();
