@@ -14,14 +14,12 @@ public class Program
         // QuestPDF needs a license type set before any document is generated.
         QuestPDF.Settings.License = LicenseType.Community;
         // The database is set up first because the startup window choice reads from it.
-        ShopManager.Data.Database.Initialize();
+        Database.Initialize();
         BarcodeServer = new BarcodeServer();
         BarcodeServer.Start(5055);
-        string uid = MachineId.Get();
-        Console.WriteLine($"{uid}");
+        Console.WriteLine(MachineId.Get());
         // The shared instance keeps the auto-sync timer referenced for the program's whole run.
-        var remoteSync = RemoteSyncService.Instance;
-        remoteSync.StartAutoSync(TimeSpan.FromMinutes(5));
+        RemoteSyncService.Instance.StartAutoSync(TimeSpan.FromMinutes(5));
         BuildAvaloniaApp()
             .StartWithClassicDesktopLifetime(args);
     }
