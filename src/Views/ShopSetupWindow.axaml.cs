@@ -122,9 +122,9 @@ namespace ShopManager.Views
             // classic desktop lifetime, settings are still saved but no window changes.
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
                {
-                var shopWindow = new UserLoginWindow();
-                desktop.MainWindow = shopWindow;
-                shopWindow.Show();
+                var loginWindow = new UserLoginWindow();
+                desktop.MainWindow = loginWindow;
+                loginWindow.Show();
                 Close();
                }
         }
