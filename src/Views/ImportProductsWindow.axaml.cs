@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
+using ShopManager.Data;
 using ShopManager.Models;
 using System;
 using System.Collections.Generic;
@@ -195,20 +196,19 @@ public partial class ImportProductsWindow : Window
                 }
 
                 // These lookups run after the expiry date is checked, so a skipped row creates no record.
-                var categoryId = ShopManager.Data.Database.GetOrCreateCategory(categoryName);
+                var categoryId = Database.GetOrCreateCategory(categoryName);
                 int? supplierId = null;
 
                 if (!string.IsNullOrWhiteSpace(supplierCode))
                 {
-                    var suppId = ShopManager.Data.Database.GetOrCreateSupplier(supplierCode);
-                    supplierId = suppId;
+                    supplierId = Database.GetOrCreateSupplier(supplierCode);
                 }
 
                 // A barcode is generated only when the cell is blank. Given barcodes are kept as
                 // they are.
                 if (string.IsNullOrWhiteSpace(barcode))
                 {
-                    barcode = ShopManager.Data.Database.GenerateNextBarcode();
+                    barcode = Database.GenerateNextBarcode();
                 }
 
                 var product = new Product
@@ -226,7 +226,7 @@ public partial class ImportProductsWindow : Window
                     CreatedAt = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")
                 };
 
-                ShopManager.Data.Database.AddProduct(product);
+                Database.AddProduct(product);
                 imported++;
             }
             catch (Exception ex)
