@@ -9,7 +9,7 @@ namespace ShopManager.Views
 {
     public partial class RemoteDataWindow : Window
     {
-        private readonly RemoteQueryService _remoteService = new(null!);
+        private readonly RemoteQueryService _remoteService = new();
         private readonly string _shopUid;
         private readonly string _deviceUid;
         private readonly string _apiToken;
