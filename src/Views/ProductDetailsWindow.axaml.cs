@@ -7,11 +7,6 @@ using System.Globalization;
 using System;
 using ShopManager.Security;
 
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
-using SixLabors.ImageSharp.Formats.Png;
-using ZXing;
-using ZXing.Common;
 using System.IO;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
@@ -23,9 +18,9 @@ namespace ShopManager.Views;
 
 public partial class ProductDetailsWindow : Window
 {
-    private Models.Product? _product;
+    private Product? _product;
 
-    public ProductDetailsWindow(Models.Product product)
+    public ProductDetailsWindow(Product product)
     {
         InitializeComponent();
         _product = product;
@@ -42,7 +37,7 @@ public partial class ProductDetailsWindow : Window
 
     }
 
-    private void LoadProduct(Models.Product product)
+    private void LoadProduct(Product product)
     {
         NameBox.Text = product.Name;
         BarcodeBox.Text = product.Barcode ?? "";
