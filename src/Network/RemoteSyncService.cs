@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
+using ShopManager.Data;
 using System.IO;
 using System;
 using System.Collections.Generic;
@@ -26,13 +27,13 @@ namespace ShopManager.Network
             LicenseApi.Server + "/api/sync_sales.php";
 
         private static string SHOP_UID =>
-            ShopManager.Data.Database.GetSetting("shop_uid") ?? "";
+            Database.GetSetting("shop_uid") ?? "";
 
         private static string DEVICE_UID =>
-            ShopManager.Data.Database.GetSetting("device_uid") ?? "";
+            Database.GetSetting("device_uid") ?? "";
 
         private static string API_TOKEN =>
-            ShopManager.Data.Database.GetSetting("api_token") ?? "";
+            Database.GetSetting("api_token") ?? "";
 
         private static readonly string DbPath =
             Path.Combine(
@@ -65,9 +66,9 @@ namespace ShopManager.Network
 
                 var payload = new
                 {
-                    shop_uid = ShopManager.Data.Database.GetSetting("shop_uid"),
-                    device_uid = ShopManager.Data.Database.GetSetting("device_uid"),
-                    api_token = ShopManager.Data.Database.GetSetting("api_token"),
+                    shop_uid = Database.GetSetting("shop_uid"),
+                    device_uid = Database.GetSetting("device_uid"),
+                    api_token = Database.GetSetting("api_token"),
                     sales = sales
                 };
 

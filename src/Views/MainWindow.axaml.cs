@@ -1,5 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using ShopManager.Data;
+using ShopManager.Services;
 
 namespace ShopManager.Views;
 
@@ -10,8 +12,8 @@ public partial class MainWindow : Window
         // The named buttons and footer controls exist only after InitializeComponent, so role
         // filtering and the trial footer must run after it.
         InitializeComponent();
-        if (ShopManager.Services.CurrentUser.User != null)
-            LoggedUserText.Text = $"Logged in as: {ShopManager.Services.CurrentUser.User.Role} ({ShopManager.Services.CurrentUser.User.Name})";
+        if (CurrentUser.User != null)
+            LoggedUserText.Text = $"Logged in as: {CurrentUser.User.Role} ({CurrentUser.User.Name})";
         else
             LoggedUserText.Text = "Logged in as: unknown";
         ApplyRolePermissions();
@@ -67,9 +69,9 @@ public partial class MainWindow : Window
 
     private async void RemoteData_Click(object sender, RoutedEventArgs e)
     {
-        string shopUid = ShopManager.Data.Database.GetSetting("shop_uid");
-        string deviceUid = ShopManager.Data.Database.GetSetting("device_uid");
-        string token = ShopManager.Data.Database.GetSetting("api_token");
+        string shopUid = Database.GetSetting("shop_uid");
+        string deviceUid = Database.GetSetting("device_uid");
+        string token = Database.GetSetting("api_token");
 
         // All three settings must be non-blank; otherwise an error is shown and RemoteDataWindow
         // is never created.
@@ -128,11 +130,11 @@ public partial class MainWindow : Window
     private void ApplyRolePermissions()
     {
         // With no signed-in user, every button stays visible.
-        if (ShopManager.Services.CurrentUser.User == null) return;
+        if (CurrentUser.User == null) return;
 
         // Role matching ignores case, so "Cashier" and "CASHIER" both match. Any role other than
         // cashier or manager keeps every button.
-        var role = ShopManager.Services.CurrentUser.User.Role.ToLower();
+        var role = CurrentUser.User.Role.ToLower();
 
         if (role == "cashier")
         {
@@ -165,11 +167,11 @@ public partial class MainWindow : Window
     }
     private void UpdateUserDisplay()
     {
-        if (ShopManager.Services.CurrentUser.User == null)
+        if (CurrentUser.User == null)
             return;
 
         LoggedUserText.Text =
-            $"Logged as: {ShopManager.Services.CurrentUser.User.Name} " +
-            $"({ShopManager.Services.CurrentUser.User.Role})";
+            $"Logged as: {CurrentUser.User.Name} " +
+            $"({CurrentUser.User.Role})";
     }
 }

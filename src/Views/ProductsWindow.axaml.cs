@@ -113,7 +113,7 @@ private void ApplyRolePermissions()
 
         // Delete only deactivates, and only after admin approval; a refusal leaves the product
         // unchanged.
-        if (!await Security.AdminService.RequireAdminAsync(this))
+        if (!await AdminService.RequireAdminAsync(this))
         {
             return;
         }
@@ -131,7 +131,7 @@ private void ApplyRolePermissions()
             Width = 360,
             Height = 170,
             Title = "Information",
-            Content = new Avalonia.Controls.TextBlock
+            Content = new TextBlock
             {
                 Text = message,
                 TextWrapping = Avalonia.Media.TextWrapping.Wrap,

@@ -16,7 +16,7 @@ namespace ShopManager.Views
     {
         private List<Product> _products = new();
         private ObservableCollection<SaleItem> _basket = new();
-        private readonly ShopManager.Network.RemoteSyncService _syncService = new();
+        private readonly RemoteSyncService _syncService = new();
 
         public SellingWindow()
         {
@@ -43,7 +43,7 @@ namespace ShopManager.Views
 
             // The barcode event may be raised off the UI thread, so the handler is posted to the
             // UI thread before any control is touched.
-            Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+            Dispatcher.UIThread.Post(() =>
             {
                 // Trim only strips the ends, so line breaks inside the scanned text are removed as
                 // well before the lookup.
