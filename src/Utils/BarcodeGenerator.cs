@@ -21,7 +21,6 @@ public static class BarcodeGenerator
         var pixelData = writer.Write(text);
 
         // ZXing returns raw RGBA bytes, which are wrapped as Rgba32 and encoded as PNG.
-
         using var image = Image.LoadPixelData<Rgba32>(pixelData.Pixels, pixelData.Width, pixelData.Height);
         using var ms = new MemoryStream();
         image.Save(ms, new PngEncoder());
