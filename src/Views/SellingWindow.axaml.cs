@@ -16,7 +16,7 @@ namespace ShopManager.Views
     {
         private List<Product> _products = new();
         private ObservableCollection<SaleItem> _basket = new();
-        private readonly RemoteSyncService _syncService = new();
+        private readonly RemoteSyncService _syncService = RemoteSyncService.Instance;
 
         public SellingWindow()
         {
